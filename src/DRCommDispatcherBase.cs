@@ -162,6 +162,7 @@ namespace DRAVEVIO.PCM.DRCON
 			set
 			{
 				state = value;
+				cw = value.CommunicationWrapper;
 			}
 			get
 			{

@@ -80,6 +80,9 @@ namespace DRAVEVIO.PCM.DRCON
 
 		public override void UploadIEDRecordings(DRState state, string strSavePath)
 		{
+			this.State = state;
+			this.RecordingPath = strSavePath;
+			this.Upload();
 		}
 
 		public override void UploadIEDRecordings(DRState state, ArrayList alRecordingIds, string strSavePath)
@@ -123,7 +126,7 @@ namespace DRAVEVIO.PCM.DRCON
 			pdata[0] = new PCMParameterDescription("V246", "0");
 			this.cw.PCMParameterJobReadyEventHandler = null;
 			this.cw.PCMParameterJobStatusEventHandler = null;
-			// This is started as a read job carrying the value "0", as removeRecording also does.
+			// This is started as a read job carrying the value "0", which leaves V246 as it was.
 			this.cw.StartParameterReadJob(this.pdata, ParameterJobControl.REMOTE);			
 		}
 
@@ -364,12 +367,11 @@ namespace DRAVEVIO.PCM.DRCON
 				else
 				{
 					this.removeRecording();
+					return;
 				}
 			}
 
-			// Runs after removeRecording too, so one more read is started with the V246 handler
-			// still attached. NOACCESS results do not toggle the parameter and so repeat the same
-			// read.
+			// NOACCESS results do not toggle the parameter and so repeat the same read.
 			this.readParameter();
 		}
 
@@ -377,7 +379,7 @@ namespace DRAVEVIO.PCM.DRCON
 		{			
 			this.pdata[0] = new PCMParameterDescription("V246", "0");
 			this.cw.PCMParameterJobReadyEventHandler = new PCMParameterJobReadyEvent(this.removeRecordingReady);
-			this.cw.StartParameterReadJob(this.pdata, ParameterJobControl.REMOTE);
+			this.cw.StartParameterWriteJob(this.pdata, ParameterJobControl.REMOTE);
 		}
 
 		protected void removeRecordingReady(ParameterJobStatus status, PCMParameterDescription[] data)
