@@ -7,7 +7,7 @@ using DRAVEVIO.PCM.PCMInterfaces.Communication;
 namespace DRAVEVIO.PCM.DRCON.Example
 {
 	/// <summary>
-	/// upload &lt;relay file&gt; &lt;save folder&gt; [recording name]
+	/// upload &lt;relay file&gt; &lt;save folder&gt; [recording name] | delete &lt;relay file&gt;
 	/// </summary>
 	public class Program
 	{
@@ -16,23 +16,30 @@ namespace DRAVEVIO.PCM.DRCON.Example
 
 		public static int Main(string[] args)
 		{
-			if(args.Length < 3 || args[0] != "upload")
+			if(args.Length < 2 || (args[0] != "delete" && (args[0] != "upload" || args.Length < 3)))
 			{
-				Console.Error.WriteLine("usage: upload <relay file> <save folder> [recording name]");
+				Console.Error.WriteLine("usage: upload <relay file> <save folder> [recording name] | delete <relay file>");
 				return 2;
 			}
 			DRState state = new DRState();
 			state.CommunicationWrapper = new PCMCommunicationWrapper(args[1]);
-			if(args.Length > 3)
+			if(args[0] == "delete")
 			{
-				dispatcher.RecordingName = args[3];
+				dispatcher.DeleteRecordings(state);
 			}
-			dispatcher.PCMDRJobReadyEventHandler = new PCMDRJobReadyEvent(ready);
-			dispatcher.PCMDRJobStatusEventHandler = new PCMDRJobStatusEvent(status);
-			dispatcher.PCMDRRecordingSavedEventHandler = new PCMDRRecordingSavedEvent(saved);
-			Console.CancelKeyPress += new ConsoleCancelEventHandler(cancel);
-			dispatcher.UploadIEDRecordings(state, args[2]);
-			done.WaitOne();
+			else
+			{
+				if(args.Length > 3)
+				{
+					dispatcher.RecordingName = args[3];
+				}
+				dispatcher.PCMDRJobReadyEventHandler = new PCMDRJobReadyEvent(ready);
+				dispatcher.PCMDRJobStatusEventHandler = new PCMDRJobStatusEvent(status);
+				dispatcher.PCMDRRecordingSavedEventHandler = new PCMDRRecordingSavedEvent(saved);
+				Console.CancelKeyPress += new ConsoleCancelEventHandler(cancel);
+				dispatcher.UploadIEDRecordings(state, args[2]);
+				done.WaitOne();
+			}
 
 			// Reads V246 so the user sees whether the relay still holds a recording.
 			PCMParameterDescription[] v246 = new PCMParameterDescription[] { new PCMParameterDescription("V246") };

@@ -96,6 +96,10 @@ namespace DRAVEVIO.PCM.DRCON
 
 		public override void DeleteRecordings(DRState state)
 		{
+			ArrayList idList = new ArrayList();
+			idList.Add(1);
+			this.State = state;
+			this.DeleteRecordings(idList);
 		}
 
 		public override void DeleteRecordings(DRState state, ArrayList alRecordingIds)
@@ -114,20 +118,19 @@ namespace DRAVEVIO.PCM.DRCON
 
 		/// <summary>
 		/// Only a list holding exactly the single id 1 is acted on; any other list returns without
-		/// work, and an empty list throws on idList[0].
+		/// work.
 		/// </summary>
 		public override void DeleteRecordings(ArrayList idList)
 		{						
-			if(idList.Count > 1 || (int)idList[0] != 1)
+			if(idList.Count != 1 || (int)idList[0] != 1)
 				return;
 
-			// Uses the pdata array left by the last read, so at least one upload must have run
-			// first. The ready and status handlers are cleared, so no completion is reported.
+			// The ready and status handlers are cleared, so no completion is reported.
+			this.pdata = new PCMParameterDescription[1];
 			pdata[0] = new PCMParameterDescription("V246", "0");
 			this.cw.PCMParameterJobReadyEventHandler = null;
 			this.cw.PCMParameterJobStatusEventHandler = null;
-			// This is started as a read job carrying the value "0", which leaves V246 as it was.
-			this.cw.StartParameterReadJob(this.pdata, ParameterJobControl.REMOTE);			
+			this.cw.StartParameterWriteJob(this.pdata, ParameterJobControl.REMOTE);			
 		}
 
 		protected virtual void defineChannels()
