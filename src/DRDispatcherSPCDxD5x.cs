@@ -25,9 +25,9 @@ namespace DRAVEVIO.PCM.DRCON
 		/// </summary>
 		public const int TASK_SAMPLES = 40;
 		/// <summary>
-		/// Stays 0 here, so decodeData reads no analog words unless a subclass sets it.
+		/// Number of analog words decodeData reads before the digital word, one for each analog channel.
 		/// </summary>
-		protected int analogChannelCount = 0;
+		protected int analogChannelCount = 6;
 		protected int cycleCount = 0;
 		protected PCMParameterDescription currentParameter;
 		// Signals used during read
@@ -243,7 +243,8 @@ namespace DRAVEVIO.PCM.DRCON
 		public void Upload()
 		{
 			// A fresh COMTRADE object per upload keeps earlier channels and samples out of this
-			// recording.
+			// recording; a cancel of an earlier upload does not stop this one.
+			this.stopRequest = false;
 			this.comtrade = new COMTRADEData();
 			this.comtrade.COMTRADEDataFileType = DataFileType.ASCIIFile;
 			this.defineChannels();
@@ -442,14 +443,14 @@ namespace DRAVEVIO.PCM.DRCON
 			// Big-Endian, 2-bytes integers.
 			for(i=1;i<=this.analogChannelCount;i++)
 			{
-				sample = Int16.Parse(DataOctetString.ToString(wordPos, 2), NumberStyles.HexNumber);
+				sample = Int16.Parse(DataOctetString.ToString(wordPos, 4), NumberStyles.HexNumber);
 				iVal = this.convertSample(sample);
 				this.comtrade.AddAnalogSample(i, iVal);
-				wordPos = wordPos + 2;
+				wordPos = wordPos + 4;
 			}
 
 			// This should only be called with DigitalMask if the decicated input belongs to defined digital channels
-			this.decodeDigitalSample((Int16)(Int16.Parse(DataOctetString.ToString(wordPos, 2), NumberStyles.HexNumber)));
+			this.decodeDigitalSample((Int16)(Int16.Parse(DataOctetString.ToString(wordPos, 4), NumberStyles.HexNumber)));
 			return;
 		}
 	}
