@@ -331,6 +331,11 @@ namespace DRAVEVIO.PCM.DRCON
 				Thread.Sleep(100);
 				this.readInformation() ;
 			}					
+			else
+			{
+				// A refused restart write is sent again, so the upload does not stop without an event.
+				this.restartReading();
+			}
 		}
 
 		protected void readParameter()
